@@ -1,0 +1,59 @@
+using System.Linq;
+using System.Collections;
+using Celeste.Mod.Entities;
+using Microsoft.Xna.Framework;
+using Monocle;
+
+namespace Celeste.Mod.LEVIATHANcutscenes.Cutscenes;
+
+/// <summary>
+/// A still scene that fades in, holds and fades out, then moves on to SHIP-d02.
+/// </summary>
+[CustomEvent("LEVIATHAN/CS13_SHIP04B")]
+public class CS13_SHIP04B : LEVICutsceneEntity {
+    Player Player;
+    BadelineDummy dummy;
+
+    public CS13_SHIP04B(EventTrigger trigger, Player player, string eventID)
+    {
+        Player = player;
+    }
+
+    public override void OnBegin(Level level)
+    {
+        base.OnBegin(level);
+
+        foreach (Bonfire bonfire in level.Entities.OfType<Celeste.Bonfire>())
+        {
+            // Random start frames keep the bonfires out of step.
+            bonfire.sprite.CurrentAnimationFrame = Calc.Random.Next(0, bonfire.sprite.CurrentAnimationTotalFrames - 1);
+        }
+
+        Add(new Coroutine(BeginCoroutine(level)));
+    }
+
+    public override void OnEnd(Level level)
+    {
+        base.OnEnd(level);
+        Player.StateMachine.State = 0;
+
+        level.OnEndOfFrame += () => level.TeleportTo(Player, "SHIP-d02");
+    }
+
+    IEnumerator BeginCoroutine(Level level)
+    {
+        Player.StateMachine.State = 11;
+        Player.ForceCameraUpdate = true;
+
+        yield return 1f;
+        
+        // Clearing fadeout brings the scene in; setting it again after six seconds fades it back
+        // out before the end.
+        level.Session.SetFlag("fadeout", false);
+        yield return 6f;
+        level.Session.SetFlag("fadeout", true);
+        yield return 6f;
+
+        EndCutscene(level);
+    }
+}
