@@ -40,9 +40,11 @@ public static class Example {
         Player player = LayOutRoom(level);
         for (int i = 0; i < words.Length; i++) {
             string name = words[i];
-            List<string> cues = new();
-            while (i + 1 < words.Length && (words[i + 1].StartsWith("flag:") || words[i + 1].StartsWith("skip@")))
-                cues.Add(words[++i]);
+            List<(float at, string cue)> cues = new();
+            while (i + 1 < words.Length && (words[i + 1].StartsWith("flag:") || words[i + 1].StartsWith("skip@"))) {
+                string cue = words[++i];
+                cues.Add((float.Parse(cue[(cue.IndexOf('@') + 1)..], CultureInfo.InvariantCulture), cue));
+            }
             RunEvent(level, player, name, cues);
         }
 
@@ -70,7 +72,7 @@ public static class Example {
         return player;
     }
 
-    private static void RunEvent(Level level, Player player, string name, List<string> cues) {
+    private static void RunEvent(Level level, Player player, string name, List<(float at, string cue)> cues) {
         EventTrigger trigger = new("LEVIATHAN/" + name);
         level.Add(trigger);
         HashSet<CutsceneEntity> before = level.Entities.OfType<CutsceneEntity>().ToHashSet();
@@ -79,8 +81,8 @@ public static class Example {
         CutsceneEntity cutscene = level.Entities.OfType<CutsceneEntity>().FirstOrDefault(c => !before.Contains(c));
         bool running;
         do {
-            foreach (string cue in cues.Where(cue => level.TimeActive - start >= Seconds(cue)).ToList()) {
-                cues.Remove(cue);
+            foreach ((float at, string cue) in cues.Where(c => level.TimeActive - start >= c.at).ToList()) {
+                cues.Remove((at, cue));
                 if (cue.StartsWith("skip@"))
                     level.SkipCutscene();
                 else
@@ -99,8 +101,6 @@ public static class Example {
             + $" ambience={string.Join(",", session.Audio.Ambience.Parameters.Select(p => $"{p.Key}={Number(p.Value)}"))}"
             + $" volume={Number(session.Audio.AmbienceVolume)} dummies={level.Entities.OfType<BadelineDummy>().Count()} x={Number(player.X)}");
     }
-
-    private static float Seconds(string cue) => float.Parse(cue[(cue.IndexOf('@') + 1)..], CultureInfo.InvariantCulture);
 
     private static string Number(float value) => value.ToString("0.##", CultureInfo.InvariantCulture);
 }

@@ -16,10 +16,10 @@ public static class Calc {
     public static readonly Random Random = new();
 
     public static Vector2 Approach(Vector2 value, Vector2 target, float maxMove) {
+        if (maxMove <= 0f)
+            return value;
         Vector2 toTarget = target - value;
-        if (maxMove <= 0f || toTarget.Length() <= maxMove)
-            return maxMove <= 0f ? value : target;
-        return value + Vector2.Normalize(toTarget) * maxMove;
+        return toTarget.Length() <= maxMove ? target : value + Vector2.Normalize(toTarget) * maxMove;
     }
 }
 
