@@ -114,8 +114,9 @@ public class Component {
 }
 
 /// <summary>
-/// Runs a routine a frame at a time: null waits a frame, a number waits that many seconds, an
-/// IEnumerator runs nested until done (from the next frame, or at once inside SwapImmediately).
+/// Runs a routine a frame at a time: null or any other value waits a frame, an int or float waits
+/// that many seconds, an IEnumerator runs nested until done (from the next frame, or at once inside
+/// SwapImmediately).
 /// </summary>
 public class Coroutine : Component {
     private readonly Stack<IEnumerator> routines = new();
@@ -140,7 +141,6 @@ public class Coroutine : Component {
             switch (routine.Current) {
                 case int seconds: waitTimer = seconds; return;
                 case float seconds: waitTimer = seconds; return;
-                case double seconds: waitTimer = (float) seconds; return;
                 case Celeste.SwapImmediately swap: routines.Push(swap.Inner); continue;
                 case IEnumerator inner: routines.Push(inner); return;
                 default: return;

@@ -165,6 +165,14 @@ public class JobTests {
             "flag breakdown off", $"{sound} stopped", "says LEVIATHAN_DSTART_C");
         Assert.Equal(Node("walkTo").X + 16, result.Player.X);
         EndsNormal(result, "start");
+
+        // Skipped while DSTART_B is shown, the breakdown still ends.
+        float said = result.Time("says LEVIATHAN_DSTART_B") + 0.01f;
+        Result skipped = Run("", "CS11_DSTART", "skip@" + said.ToString(CultureInfo.InvariantCulture));
+
+        skipped.InOrder(sound, "says LEVIATHAN_DSTART_B", "skipped CS11_DSTART", "flag breakdown off", $"{sound} stopped");
+        Assert.False(skipped.Level.Session.GetFlag("breakdown"));
+        EndsNormal(skipped, "start");
     }
 
     [Fact]
@@ -305,7 +313,8 @@ public class JobTests {
             "says LEVIATHAN_ENDING_3_E", "flag whiteout on", "flag cut on", "teleport to INTERLUDE-eb");
         Assert.All(Enumerable.Range(0, 6), n => Assert.True(result.Level.Session.GetFlag($"flame{n}")));
         Assert.False(result.Level.Completed);
-        Assert.Equal("INTERLUDE-eb", result.Level.Session.Level);
+        Assert.Equal(1, result.Count("teleport to INTERLUDE-eb"));
+        EndsNormal(result, "INTERLUDE-eb");
     }
 
     [Fact]

@@ -54,8 +54,7 @@ public class CS08_CSTART : LEVICutsceneEntity
         Player.AutoJump = true;
         Player.AutoJumpTimer = 0.1f;
         yield return Player.DummyWalkToExact((int)CutsceneNode.Find("walkTo4").Center.X);
-        // A double yield is read as a wait time, as a float is.
-        yield return 1.5;
+        yield return 1.5f;
         yield return Textbox.Say("LEVIATHAN_CSTART_A");
         yield return null;
         EndCutscene(level);

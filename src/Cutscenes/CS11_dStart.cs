@@ -12,6 +12,7 @@ public class CS11_DSTART : LEVICutsceneEntity
 
     private Player Player;
     private BadelineDummy dummy;
+    private EventInstance stress;
 
     public CS11_DSTART(EventTrigger trigger, Player player, string eventID) {
         Player = player;
@@ -24,6 +25,11 @@ public class CS11_DSTART : LEVICutsceneEntity
     public override void OnEnd(Level level) {
         base.OnEnd(level);
         Player.StateMachine.State = 0;
+        // A skip during DSTART_B ends the scene before the coroutine turns the breakdown off.
+        if (level.Session.GetFlag("breakdown")) {
+            level.Session.SetFlag("breakdown", false);
+            Audio.Stop(stress);
+        }
     }
 
 
@@ -41,8 +47,8 @@ public class CS11_DSTART : LEVICutsceneEntity
         Player.Sprite.Play("lookUp");
         yield return 1.5f;
         level.Session.SetFlag("breakdown");
-        // The breakdown sound is kept so it can be stopped when the line ends.
-        EventInstance stress = Audio.Play("event:/grog_LEVIATHAN/breakdown");
+        // The breakdown sound is kept so it can be stopped when the line ends, or in OnEnd on a skip.
+        stress = Audio.Play("event:/grog_LEVIATHAN/breakdown");
         yield return Textbox.Say("LEVIATHAN_DSTART_B");
         level.Session.SetFlag("breakdown", false);
         Audio.Stop(stress);

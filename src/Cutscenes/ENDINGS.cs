@@ -392,11 +392,8 @@ public class CS16_INTERACT : CutsceneEntity
 
         yield return 2f;
 
-        // The teleport is queued for the end of the frame, the same way OnEnd does it.
-        level.OnEndOfFrame += (() =>
-        {
-            level.TeleportTo(Player, "INTERLUDE-eb");
-        });
+        // OnEnd queues the teleport, as teleport is set, and puts the player back in the normal state.
+        EndCutscene(level);
         yield break;
     }
 
