@@ -167,8 +167,8 @@ public class JobTests {
         EndsNormal(result, "start");
 
         // Skipped while DSTART_B is shown, the breakdown still ends.
-        float said = result.Time("says LEVIATHAN_DSTART_B") + 0.01f;
-        Result skipped = Run("", "CS11_DSTART", "skip@" + said.ToString(CultureInfo.InvariantCulture));
+        float skipAt = result.Time("says LEVIATHAN_DSTART_B") + 0.01f;
+        Result skipped = Run("", "CS11_DSTART", "skip@" + skipAt.ToString(CultureInfo.InvariantCulture));
 
         skipped.InOrder(sound, "says LEVIATHAN_DSTART_B", "skipped CS11_DSTART", "flag breakdown off", $"{sound} stopped");
         Assert.False(skipped.Level.Session.GetFlag("breakdown"));
