@@ -1,9 +1,6 @@
 using Celeste.Mod.LEVIATHANcutscenes.Cutscenes;
-using Microsoft.Xna.Framework.Input;
 using Monocle;
 using System;
-using static Celeste.ScreenWipe;
-using static Celeste.Mod.LuaCutscenes.LuaCutscenesUtils;
 
 namespace Celeste.Mod.LEVIATHANcutscenes;
 

@@ -276,9 +276,6 @@ public class SwapImmediately {
     }
 }
 
-public static class ScreenWipe {
-}
-
 public static class Textbox {
     /// <summary>Shows the line (its key: there is no dialogue file) and closes it the next frame.</summary>
     public static IEnumerator Say(string dialogId) {

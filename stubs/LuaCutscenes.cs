@@ -5,9 +5,6 @@ using System.Linq;
 
 namespace Celeste.Mod.LuaCutscenes;
 
-public static class LuaCutscenesUtils {
-}
-
 public static class ChoicePrompt {
     public static int Choice;
 

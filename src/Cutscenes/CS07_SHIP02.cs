@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Numerics;
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
 using Monocle;

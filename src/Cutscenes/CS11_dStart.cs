@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Reflection.PortableExecutable;
 using Celeste.Mod.Entities;
 using FMOD.Studio;
 using Monocle;
