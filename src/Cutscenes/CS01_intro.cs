@@ -26,14 +26,14 @@ public class CS01_INTRO : LEVICutsceneEntity
     }
     public override void OnEnd(Level level) {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
         // Deferred to end of frame so the room change happens after the cutscene has finished
         // ending.
         Scene.OnEndOfFrame += () => level.TeleportTo(Player, "INTERLUDE-a");
     }
     private IEnumerator BeginCoroutine(Level level) {
-        // State 11 freezes the player under script control until OnEnd restores state 0.
-        Player.StateMachine.State = 11;
+        // The dummy state freezes the player under script control until OnEnd restores the normal state.
+        Player.StateMachine.State = Player.StDummy;
         dummy = new BadelineDummy(CutsceneNode.Find("spawnAbiel").Center);
         Scene.Add(dummy);
         dummy.Sprite.Play("idle");

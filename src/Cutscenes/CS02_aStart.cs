@@ -22,14 +22,14 @@ public class CS02_ASTART : LEVICutsceneEntity
     }
     public override void OnEnd(Level level) {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
     }
 
 
 
     private IEnumerator BeginCoroutine(Level level) {
-        // Frozen in state 11 so the player cannot walk away while the dialogue runs.
-        Player.StateMachine.State = 11;
+        // Frozen in the dummy state so the player cannot walk away while the dialogue runs.
+        Player.StateMachine.State = Player.StDummy;
         Player.Facing = Facings.Left;
         dummy = new BadelineDummy(CutsceneNode.Find("spawnAbiel").Center);
         Scene.Add(dummy);

@@ -21,14 +21,14 @@ public class CS03_BEND : LEVICutsceneEntity
     }
     public override void OnEnd(Level level) {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
         Scene.OnEndOfFrame += () => level.TeleportTo(Player, "SHIP-b");
     }
 
 
 
     private IEnumerator BeginCoroutine(Level level) {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         // Same sequence as the earlier ending: fade for six seconds, cut, then teleport in OnEnd.
         level.Session.SetFlag("fadeout");
         yield return 6;

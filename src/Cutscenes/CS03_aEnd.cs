@@ -21,14 +21,14 @@ public class CS03_AEND : LEVICutsceneEntity
     }
     public override void OnEnd(Level level) {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
         Scene.OnEndOfFrame += () => level.TeleportTo(Player, "SHIP-a");
     }
 
 
 
     private IEnumerator BeginCoroutine(Level level) {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         // The "fadeout" flag starts the map's fade; six seconds pass before "cut" and the
         // teleport.
         level.Session.SetFlag("fadeout");

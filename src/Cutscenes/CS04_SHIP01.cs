@@ -20,12 +20,12 @@ public class CS04_SHIP01 : LEVICutsceneEntity
     }
     public override void OnEnd(Level level) {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
         Scene.OnEndOfFrame += () => level.TeleportTo(Player, "INTERLUDE-b");
     }
 
     private IEnumerator BeginCoroutine(Level level) {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         // Auto-animation is off so the "asleep" pose is not replaced by idle.
         Player.DummyAutoAnimate = false;
         Player.ForceCameraUpdate = true;

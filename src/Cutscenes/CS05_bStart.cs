@@ -22,12 +22,12 @@ public class CS05_BSTART : LEVICutsceneEntity
     }
     public override void OnEnd(Level level) {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
     }
 
 
     private IEnumerator BeginCoroutine(Level level) {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         // Turned left to face the dummy, which is flipped to face back.
         Player.Facing = Facings.Left;
         dummy = new BadelineDummy(CutsceneNode.Find("spawnAbiel").Center);

@@ -21,12 +21,12 @@ public class CS07_SHIP02 : LEVICutsceneEntity
     }
     public override void OnEnd(Level level) {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
         Scene.OnEndOfFrame += () => level.TeleportTo(Player, "INTERLUDE-c");
     }
 
     private IEnumerator BeginCoroutine(Level level) {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         Player.ForceCameraUpdate = true;
         dummy = new BadelineDummy(CutsceneNode.Find("spawnAbiel").Center);
         Scene.Add(dummy);

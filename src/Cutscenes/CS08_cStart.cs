@@ -22,11 +22,11 @@ public class CS08_CSTART : LEVICutsceneEntity
     }
     public override void OnEnd(Level level) {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
     }
 
     private IEnumerator BeginCoroutine(Level level) {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         Player.Facing = Facings.Left;
         dummy = new BadelineDummy(CutsceneNode.Find("spawnAbiel").Center);
         Scene.Add(dummy);

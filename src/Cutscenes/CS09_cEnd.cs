@@ -24,7 +24,7 @@ public class CS09_CEND : LEVICutsceneEntity
     public override void OnEnd(Level level)
     {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
         Scene.OnEndOfFrame += () => level.TeleportTo(Player, "SHIP-c00");
     }
 
@@ -32,7 +32,7 @@ public class CS09_CEND : LEVICutsceneEntity
 
     private IEnumerator BeginCoroutine(Level level)
     {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         // Fade six seconds, then cut; OnEnd moves the player to "SHIP-c00".
         level.Session.SetFlag("fadeout");
         yield return 6;

@@ -25,12 +25,12 @@ public class CS10_SHIP03 : LEVICutsceneEntity
         base.OnEnd(level);
         // "cut" is cleared here because the teleport target room would otherwise open under it.
         level.Session.SetFlag("cut", false);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
         Scene.OnEndOfFrame += () => level.TeleportTo(Player, "INTERLUDE-d");
     }
 
     private IEnumerator BeginCoroutine(Level level) {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         Player.ForceCameraUpdate = true;
         level.Session.SetFlag("fadeout", false);
         level.Session.SetFlag("cut", false);

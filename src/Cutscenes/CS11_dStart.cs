@@ -23,7 +23,7 @@ public class CS11_DSTART : LEVICutsceneEntity
     }
     public override void OnEnd(Level level) {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
         // A skip during DSTART_B ends the scene before the coroutine turns the breakdown off.
         if (level.Session.GetFlag("breakdown")) {
             level.Session.SetFlag("breakdown", false);
@@ -33,7 +33,7 @@ public class CS11_DSTART : LEVICutsceneEntity
 
 
     private IEnumerator BeginCoroutine(Level level) {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         Player.DummyAutoAnimate = false;
         // Played before the run with auto-animation off, so the stumble shows instead of a normal
         // run.

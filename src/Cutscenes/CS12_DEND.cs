@@ -27,7 +27,7 @@ public class CS12_DEND : LEVICutsceneEntity {
     public override void OnEnd(Level level)
     {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
 
         // Deferred to end of frame so the teleport runs after the cutscene entity has finished its
         // own end handling.
@@ -36,8 +36,8 @@ public class CS12_DEND : LEVICutsceneEntity {
 
     IEnumerator BeginCoroutine(Level level)
     {
-        // State 11 is the dummy state, so input is ignored while the walk is scripted.
-        Player.StateMachine.State = 11;
+        // In the dummy state input is ignored while the walk is scripted.
+        Player.StateMachine.State = Player.StDummy;
         // Auto-animate is off so the walk and tired animations played here are not overridden by
         // movement.
         Player.DummyAutoAnimate = false;

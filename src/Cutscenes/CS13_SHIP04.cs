@@ -37,14 +37,14 @@ public class CS13_SHIP04 : LEVICutsceneEntity {
     public override void OnEnd(Level level)
     {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
 
         level.OnEndOfFrame += () => level.TeleportTo(Player, "SHIP-d01");
     }
 
     IEnumerator BeginCoroutine(Level level)
     {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         Player.ForceCameraUpdate = true;
 
         dummy = new(CutsceneNode.Find("spawnAbiel").Center);

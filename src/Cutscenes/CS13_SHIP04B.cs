@@ -35,14 +35,14 @@ public class CS13_SHIP04B : LEVICutsceneEntity {
     public override void OnEnd(Level level)
     {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
 
         level.OnEndOfFrame += () => level.TeleportTo(Player, "SHIP-d02");
     }
 
     IEnumerator BeginCoroutine(Level level)
     {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         Player.ForceCameraUpdate = true;
 
         yield return 1f;

@@ -35,14 +35,14 @@ public class CS13_SHIP04E : LEVICutsceneEntity {
     public override void OnEnd(Level level)
     {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
 
         level.OnEndOfFrame += () => level.TeleportTo(Player, "INTERLUDE-e");
     }
 
     IEnumerator BeginCoroutine(Level level)
     {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         Player.ForceCameraUpdate = true;
         Player.Facing = Facings.Left;
 

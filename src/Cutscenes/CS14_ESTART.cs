@@ -29,7 +29,7 @@ public class CS14_ESTART : LEVICutsceneEntity {
     public override void OnEnd(Level level)
     {
         base.OnEnd(level);
-        Player.StateMachine.State = 0;
+        Player.StateMachine.State = Player.StNormal;
 
         // On skip, the player is snapped to skipPosition and the companion hidden and removed,
         // since the scripted exit never ran.
@@ -45,7 +45,7 @@ public class CS14_ESTART : LEVICutsceneEntity {
 
     IEnumerator BeginCoroutine(Level level)
     {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
 
         dummy = new(CutsceneNode.Find("spawnAbiel").Center);
         level.Add(dummy);

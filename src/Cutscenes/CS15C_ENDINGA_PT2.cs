@@ -37,7 +37,7 @@ public class CS15C_ENDINGA_PT2 : LEVICutsceneEntity {
 
     IEnumerator BeginCoroutine(Level level)
     {
-        Player.StateMachine.State = 11;
+        Player.StateMachine.State = Player.StDummy;
         Player.DummyAutoAnimate = false;
         Player.Sprite.Play("faint");
 
