@@ -46,10 +46,7 @@ public class CS15_ENDINGA : LEVICutsceneEntity
         Player.StateMachine.State = Player.StDummy;
         // Single() throws unless the level holds exactly one BadelineDummy, so the room must place
         // exactly one.
-        dummy =
-            (from entity in level.Entities
-                where entity is BadelineDummy
-                select entity).Cast<BadelineDummy>().Single();
+        dummy = level.Entities.OfType<BadelineDummy>().Single();
 
         yield return Textbox.Say("LEVIATHAN_ENDING_1_A");
 
@@ -237,10 +234,7 @@ public class CS16_INTERACT : CutsceneEntity
 
     public IEnumerator EndingB(Level level)
     {
-        dummy =
-        (from entity in level.Entities
-         where entity is BadelineDummy
-         select entity).Cast<BadelineDummy>().Single();
+        dummy = level.Entities.OfType<BadelineDummy>().Single();
 
         Player.DummyAutoAnimate = false;
         Player.Sprite.Play("lookUp");
@@ -340,10 +334,7 @@ public class CS16_INTERACT : CutsceneEntity
 
     public IEnumerator EndingC(Level level)
     {
-        dummy =
-        (from entity in level.Entities
-         where entity is BadelineDummy
-         select entity).Cast<BadelineDummy>().Single();
+        dummy = level.Entities.OfType<BadelineDummy>().Single();
 
         Add(new Coroutine(Textbox.Say("LEVIATHAN_ENDING_3_CAM")));
 
