@@ -207,7 +207,7 @@ public class CS16_INTERACT : CutsceneEntity
         // Up to seven completed visits, each visit shows one numbered line; from the eighth
         // completed visit on (counter 8 or more), every visit gives the choice between the two
         // endings instead.
-        if (!(level.Session.GetCounter("interactCounter") < 8))
+        if (level.Session.GetCounter("interactCounter") >= 8)
         {
             yield return ChoicePrompt.Prompt("LEVIATHAN_ENDING_INTERACT_8", "LEVIATHAN_ENDING_INTERACT_9");
             // Choice 0 is the first option ("_8") and leads to EndingB. Any other choice leads to
