@@ -56,7 +56,7 @@ public class CS13_SHIP04E : LEVICutsceneEntity {
 
         // First throws if no decal lies at or left of the player, so the room must place one
         // there.
-        Decal decal = level.Entities.OfType<Decal>().First(d => at(d));
+        Decal decal = level.Entities.OfType<Decal>().First(d => AtOrLeftOfPlayer(d));
         // Keeps the companion pinned 24 units below the decal for the rest of the cutscene.
         Add(new Coroutine(FloatCoroutine(level, decal)));
 
@@ -106,5 +106,5 @@ public class CS13_SHIP04E : LEVICutsceneEntity {
         }
     }
 
-    bool at(Decal d) => d.Position.X <= Player.Position.X;
+    bool AtOrLeftOfPlayer(Decal d) => d.Position.X <= Player.Position.X;
 }

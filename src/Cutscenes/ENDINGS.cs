@@ -341,7 +341,7 @@ public class CS16_INTERACT : CutsceneEntity
         yield return Player.DummyWalkTo(CutsceneNode.Find("AbielWalkToE_2").X);
         yield return 1f;
 
-        EventInstance bells = Audio.Play("event:/grog_LEVIATHAN/fire", dummy.Center);
+        EventInstance fire = Audio.Play("event:/grog_LEVIATHAN/fire", dummy.Center);
         yield return 1f;
 
         // Runs beside the walk that follows. The flame flags turn on at about 0, 2, 3, 4, 5 and 6
@@ -378,7 +378,7 @@ public class CS16_INTERACT : CutsceneEntity
         yield return 6f;
 
         level.Session.SetFlag("cut");
-        Audio.Stop(bells);
+        Audio.Stop(fire);
         level.Session.SetFlag("whiteout", false);
 
         yield return 2f;
