@@ -83,7 +83,7 @@ public class CS12_DEND : LEVICutsceneEntity {
         yield return Textbox.Say("LEVIATHAN_DEND");
         yield return 3f;
 
-        // The one-frame wait after setting cut lets listeners react before the cutscene ends.
+        // The one-second wait after setting cut lets listeners react before the cutscene ends.
         level.Session.SetFlag("cut");
         yield return 1;
         EndCutscene(level);
